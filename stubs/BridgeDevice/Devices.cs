@@ -36,7 +36,7 @@ namespace BridgeDevice
                 {
                     continue;
                 }
-                stores[address] = NewStore(address);
+                stores[address] = NewStore(device.Substring(0, at), address);
 
                 TcpListener listener = new TcpListener(address, Port);
                 listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
@@ -59,17 +59,42 @@ namespace BridgeDevice
         }
 
         /// <summary>
-        /// The attributes a device holds, on instance 1: the TCP/IP Interface Configuration with
-        /// the device's own address, mask 255.0.0.0, no gateway, name servers or domain name.
+        /// The attributes a device holds, on instance 1, zeros unless said: the TCP/IP Interface
+        /// Configuration with the device's own address and mask 255.0.0.0; the bridge (class
+        /// 100), input and output mapping (101, 102) and identity (110) attributes, at the sizes
+        /// that the tool reads, with the device's name in the identity's product name.
         /// </summary>
-        static Dictionary<(int, int, int), byte[]> NewStore(IPAddress address)
+        static Dictionary<(int, int, int), byte[]> NewStore(string name, IPAddress address)
         {
             byte[] interfaceConfig = new byte[22];
             byte[] ip = address.GetAddressBytes();
             Array.Reverse(ip);
             ip.CopyTo(interfaceConfig, 0);
             interfaceConfig[7] = 255;
-            return new Dictionary<(int, int, int), byte[]> { [(0xF5, 1, 5)] = interfaceConfig };
+            Dictionary<(int, int, int), byte[]> store = new Dictionary<(int, int, int), byte[]> { [(0xF5, 1, 5)] = interfaceConfig };
+
+            for (int attribute = 100; attribute <= 122; attribute++)
+            {
+                bool oneByte = (attribute >= 102 && attribute <= 110) || attribute == 113 || attribute == 114;
+                store[(100, 1, attribute)] = new byte[attribute == 101 ? 4 : oneByte ? 1 : 2];
+            }
+            for (int attribute = 100; attribute <= 110; attribute++)
+            {
+                store[(101, 1, attribute)] = new byte[attribute == 100 ? 1 : 5];
+                store[(102, 1, attribute)] = new byte[attribute == 100 ? 1 : 5];
+            }
+
+            store[(110, 1, 100)] = new byte[6];
+            for (int attribute = 101; attribute <= 104; attribute++)
+            {
+                store[(110, 1, attribute)] = new byte[2];
+            }
+            store[(110, 1, 106)] = new byte[4];
+            byte[] productName = new byte[1 + name.Length];
+            productName[0] = (byte)name.Length;
+            Encoding.ASCII.GetBytes(name).CopyTo(productName, 1);
+            store[(110, 1, 107)] = productName;
+            return store;
         }
 
         static void Background(ThreadStart work)
