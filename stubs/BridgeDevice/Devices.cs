@@ -30,13 +30,14 @@ namespace BridgeDevice
             foreach (string device in devices)
             {
                 int at = device.LastIndexOf('@');
+                string name = device.Substring(0, at);
                 IPAddress address = IPAddress.Parse(device.Substring(at + 1));
-                identities.Add(new KeyValuePair<string, IPAddress>(device.Substring(0, at), address));
+                identities.Add(new KeyValuePair<string, IPAddress>(name, address));
                 if (stores.ContainsKey(address))
                 {
                     continue;
                 }
-                stores[address] = NewStore(device.Substring(0, at), address);
+                stores[address] = NewStore(name, address);
 
                 TcpListener listener = new TcpListener(address, Port);
                 listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
