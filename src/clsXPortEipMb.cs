@@ -267,8 +267,10 @@ namespace ethernetipconfigtool
             int IdentityClassID = 110;
 
             // Only vendor, device type, product code, serial number and name are written. The
-            // custom MAC and the product revision are read but never sent back.
-            Boolean success = WriteUShortAttribute(IdentityClassID, 1, 101, IdentityConfiguration.VendorID);
+            // custom MAC and the product revision are read but never sent back. Before a name is
+            // read or set, nothing is sent and the method returns false.
+            Boolean success = IdentityConfiguration.ProductName != null;
+            if (success) success = WriteUShortAttribute(IdentityClassID, 1, 101, IdentityConfiguration.VendorID);
             if (success) success = WriteUShortAttribute(IdentityClassID, 1, 102, IdentityConfiguration.DeviceType);
             if (success) success = WriteUShortAttribute(IdentityClassID, 1, 103, IdentityConfiguration.ProductCode);
             if (success) success = WriteUIntAttribute(IdentityClassID, 1, 106, IdentityConfiguration.SerialNumber);
@@ -277,8 +279,7 @@ namespace ethernetipconfigtool
             {
                 byte[] data;
                 // The name is cut to 32 characters and a length byte is put in front. "ABC"
-                // becomes 3, 0x41, 0x42, 0x43, and 33 bytes is the largest that is sent. A null
-                // ProductName throws here outside the try.
+                // becomes 3, 0x41, 0x42, 0x43, and 33 bytes is the largest that is sent.
                 int length = IdentityConfiguration.ProductName.Length;
                 if (length > 32) length = 32;
                 data = new byte[length + 1];

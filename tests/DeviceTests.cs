@@ -167,6 +167,13 @@ namespace tests
 
                 // An attribute that the device doesn't hold.
                 Assert.False(new clsXPortEipMb(client).WriteByteAttribute(100, 1, 123, 1));
+
+                // An identity write before any read: the name is still null, and nothing is sent.
+                byte[] vendor = client.GetAttributeSingle(110, 1, 101);
+                clsXPortEipMb unread = new clsXPortEipMb(client);
+                unread.IdentityConfiguration.VendorID = 0x1234;
+                Assert.False(unread.WriteIdentityConfiguration());
+                Assert.Equal(vendor, client.GetAttributeSingle(110, 1, 101));
             });
         }
     }
