@@ -117,8 +117,8 @@ namespace ethernetipconfigtool
 
             // Get IP of remote device
             string temp = listBoxResults.SelectedItem.ToString();
-            int startIndex = temp.IndexOf('(') + 1;
-            int length = temp.IndexOf(')');
+            int startIndex = temp.LastIndexOf('(') + 1;
+            int length = temp.LastIndexOf(')');
             ConnectionIpAddress = (temp.Substring(startIndex, length - startIndex));
             
             // The group box is shown only when this returns false.
