@@ -8,7 +8,7 @@ namespace ethernetipconfigtool
 {
     public partial class Form1 : Form
     {
-        private Sres.Net.EEIP.EEIPClient eeipClient;
+        private EEIPClient eeipClient;
         private clsXPortEipMb XPortEipMb;
         private List<EipItem> DeviceList;
         private string ConnectionIpAddress;
@@ -22,7 +22,7 @@ namespace ethernetipconfigtool
         {
             // XPortEipMb is given this client, the same one that RegisterSession is called on
             // before each read and write.
-            eeipClient = new Sres.Net.EEIP.EEIPClient();
+            eeipClient = new EEIPClient();
             XPortEipMb = new clsXPortEipMb(eeipClient);
             DeviceList = new List<EipItem>();
 
@@ -59,16 +59,14 @@ namespace ethernetipconfigtool
             listBoxResults.Refresh();
             groupBox1.Visible = false;
 
-            List<Sres.Net.EEIP.Encapsulation.CIPIdentityItem> list = new List<Sres.Net.EEIP.Encapsulation.CIPIdentityItem>();
-
-            list = eeipClient.ListIdentity();
+            List<Encapsulation.CIPIdentityItem> list = eeipClient.ListIdentity();
 
             if (list.Count > 0)
             {
                 for (int index = 0; index < list.Count; index++)
                 {
                     string devName = list[index].ProductName1;
-                    string devIpAddr = Sres.Net.EEIP.Encapsulation.CIPIdentityItem.getIPAddress(list[index].SocketAddress.SIN_Address);
+                    string devIpAddr = Encapsulation.CIPIdentityItem.getIPAddress(list[index].SocketAddress.SIN_Address);
                     EipItem NewItem = new EipItem(devName, devIpAddr);
                     // A device is listed once per IP address. If several replies share an address,
                     // the first reply's product name is kept.
@@ -167,8 +165,7 @@ namespace ethernetipconfigtool
             try
             {
                 // Get IP settings from text box
-                var ip = new byte[4];
-                ip = ipAddress1.GetAddressBytes();
+                var ip = ipAddress1.GetAddressBytes();
                 XPortEipMb.TcpIpConfiguration.InterfaceConfig[0] = ip[3]; // IP Address LSB
                 XPortEipMb.TcpIpConfiguration.InterfaceConfig[1] = ip[2];
                 XPortEipMb.TcpIpConfiguration.InterfaceConfig[2] = ip[1];
