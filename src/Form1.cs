@@ -116,13 +116,13 @@ namespace ethernetipconfigtool
             // Get IP of remote device
             string temp = listBoxResults.SelectedItem.ToString();
             int startIndex = temp.LastIndexOf('(') + 1;
-            int length = temp.LastIndexOf(')');
-            ConnectionIpAddress = (temp.Substring(startIndex, length - startIndex));
+            int endIndex = temp.LastIndexOf(')');
+            ConnectionIpAddress = temp.Substring(startIndex, endIndex - startIndex);
             
             // The group box is shown only when this returns false.
-            bool ok = ReadTcpIpConfiguration();
+            bool failed = ReadTcpIpConfiguration();
 
-            if (!ok)
+            if (!failed)
             {
                 groupBox1.Visible = true;
             }
