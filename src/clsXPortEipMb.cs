@@ -286,9 +286,8 @@ namespace ethernetipconfigtool
                 data[0] = (byte)length;
                 for(int i=1;i<=length;i++)
                 {
-                    string s = IdentityConfiguration.ProductName.Substring(i - 1, 1);
                     // Each char is cast to a byte, so only its low 8 bits are kept.
-                    data[i] = (byte)s[0];
+                    data[i] = (byte)IdentityConfiguration.ProductName[i - 1];
                 }
                 try
                 {
@@ -352,7 +351,7 @@ namespace ethernetipconfigtool
             try
             {
                 data = new byte[1];
-                data[0] = (byte)AttributeValue;
+                data[0] = AttributeValue;
                 _eeipClient.SetAttributeSingle(ClassID, InstanceID, AttributeID, data);
             }
             catch
@@ -470,8 +469,7 @@ namespace ethernetipconfigtool
             //Create mappings
             for (int i = 0; i < 10;i++ )
             {
-                clsMapping mapping = new clsMapping();
-                Mapping[i] = mapping;
+                Mapping[i] = new clsMapping();
             }
         }
     }
@@ -487,8 +485,7 @@ namespace ethernetipconfigtool
             //Create mappings
             for (int i = 0; i < 10; i++)
             {
-                clsMapping mapping = new clsMapping();
-                Mapping[i] = mapping;
+                Mapping[i] = new clsMapping();
             }
         }
     }
